@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
-// Host.Build gives plug-ins Crossfade (Smooth, Sharp), Push (Left) and Flash (no presets).
+// Host.Build gives plug-ins Crossfade (Smooth, Sharp), Push (Left), Flash (no presets), then Iris.
 public class AutoTransitionsTests
 {
     // The tree's handlers are protected: call them as a click or a key press does.
